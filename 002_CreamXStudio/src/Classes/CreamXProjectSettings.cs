@@ -142,8 +142,8 @@ namespace CreamXStudio.Classes
                             if (_t.IsDefined(typeof(CreamXComponentAttribute), true))
                             {
                                 // Also records the assembly in the session's current project
-                                // settings, adding it only once.
-                                if (!SessionData.Instance.ProjectSettings.Assemblies.Contains(__asm))
+                                // settings, when one is open, adding it only once.
+                                if (SessionData.Instance.ProjectSettings != null && !SessionData.Instance.ProjectSettings.Assemblies.Contains(__asm))
                                 {
                                     SessionData.Instance.ProjectSettings.Assemblies.Add(__asm);
                                 }
