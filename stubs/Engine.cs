@@ -30,10 +30,7 @@ namespace CreamXEngine.Engine.Attributes
     {
         public CreamXComponentPropertyAttribute(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; private set; }
     }
 }
 
