@@ -1,6 +1,6 @@
 // Stand-in for the Farseer physics library (FarseerGames.FarseerPhysics): a simulator that moves
-// and turns its bodies from gravity and the forces and torques applied to them. Geoms are held but
-// nothing collides.
+// and turns its bodies from gravity and the forces and torques applied to them. Geoms and their
+// collision settings are held but nothing collides.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using FarseerGames.FarseerPhysics.Collisions;
@@ -74,6 +74,10 @@ namespace FarseerGames.FarseerPhysics.Collisions
     public class Geom
     {
         internal Body Body;
+        public int CollisionGroup;
+        public float FrictionCoefficient;
+        public bool CollisionEnabled;
+        public bool CollisionResponseEnabled;
     }
 }
 

@@ -1,7 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Xml;
+using CreamX.Components;
+using CreamXEngine.Components;
 using CreamXEngine.Content;
+using CreamXEngine.Core;
+using CreamXEngine.Engine.Attributes;
 using CreamXEngine.SceneGraph;
 using CreamXStudio;
 using CreamXStudio.Classes;
@@ -62,7 +68,27 @@ namespace Tests
             string output;
             Assert.Equal(1, RunStudio(dir, Path.Combine(dir, "missing.xml"), out output));
             Assert.Contains("CreamXStudioLog.log", output);
-            Assert.Contains("missing.xml", File.ReadAllText(Path.Combine(dir, "CreamXStudioLog.log")));
+            Assert.Equal(1, RunStudio(dir, Path.Combine(dir, "other.xml"), out output));
+            string log = File.ReadAllText(Path.Combine(dir, "CreamXStudioLog.log"));
+            Assert.Contains("missing.xml", log);
+            Assert.Contains("other.xml", log);
+        }
+
+        [Fact]
+        public void SavingAPlacedObjectKeepsItsComponentsMountPoints()
+        {
+            string dir = NewTempDir();
+            File.Copy(Path.Combine(SampleDir, "project.xml"), Path.Combine(dir, "project.xml"));
+            SessionData session = new SessionData();
+            session.ProjectSettings = new CreamXProjectSettings { FileName = Path.Combine(dir, "project.xml") };
+            session.CurrentScene = new CreamXSceneSettings { Filename = Path.Combine(dir, "scene.xml"), SceneData = new CreamXSceneData() };
+            MountsComponent mounts = new MountsComponent { MountPoints = new List<MountPoint> { new MountPoint { Name = "Gun" } } };
+            session.CurrentScene.SceneData.Objects.Add(new CreamXObject { Name = "Turret", Components = { mounts } });
+
+            session.SaveProject();
+            XmlDocument scene = new XmlDocument();
+            scene.Load(session.CurrentScene.Filename);
+            Assert.Equal("Gun", scene.SelectSingleNode("//Object/Components/Tests.MountsComponent/MountPoints/MountPoint/Name").InnerText);
         }
 
         /// <summary>
@@ -99,5 +125,12 @@ namespace Tests
             Assert.Equal(new[] { "Texture missing" }, builder.Build(broken));
             Assert.Empty(builder.Build(good));
         }
+    }
+
+    [CreamXComponent("MountsComponent")]
+    public class MountsComponent : CreamXComponent
+    {
+        [CreamXComponentProperty("MountPoints")]
+        public List<MountPoint> MountPoints { get; set; }
     }
 }

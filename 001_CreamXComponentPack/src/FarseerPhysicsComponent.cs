@@ -155,6 +155,13 @@ namespace CreamXComponentPack
                         rectangleGeom = GeomFactory.Instance.CreateRectangleGeom(physicsSimulator, rectangleBody, this.SceneObject.DisplayWidth, this.SceneObject.DisplayHeight);
                     break;
             }
+            if (CreateGeometry)
+            {
+                rectangleGeom.CollisionGroup = CollisionGroup;
+                rectangleGeom.FrictionCoefficient = FrictionCoefficient;
+                rectangleGeom.CollisionEnabled = CollisionEnabled;
+                rectangleGeom.CollisionResponseEnabled = CollisionResponseEnabled;
+            }
             // Starts the body where the object stands; afterwards the body drives the object, not
             // the other way round.
             rectangleBody.Position = this.SceneObject.Position;

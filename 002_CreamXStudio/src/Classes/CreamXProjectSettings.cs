@@ -252,7 +252,7 @@ namespace CreamXStudio.Classes
 
         public static void LogError(Exception err)
         {
-            _stream  = new System.IO.StreamWriter("CreamXStudioLog.log");
+            _stream  = new System.IO.StreamWriter("CreamXStudioLog.log", true);
             _stream.WriteLine("ERROR : " + err.ToString());
             _stream.Close();
         }

@@ -269,9 +269,6 @@ namespace CreamXStudio.Classes
                             // A mount with no MountPoint throws here.
                             currentchild.AppendChild(document.CreateElement("MountPoint")).InnerText = mo.MountPoint.Name;
                             currentchild.AppendChild(document.CreateElement("InheritVisibility")).InnerText = mo.InheritVisibility.ToString();
-                            // SnapToMount is written a second time, so each MountedObject holds
-                            // two SnapToMount elements.
-                            currentchild.AppendChild(document.CreateElement("SnapToMount")).InnerText = mo.SnapToMount.ToString();
                         }
 
                         XmlNode component_root = new_object.AppendChild(document.CreateElement("Components")); //make another group tag 
@@ -436,6 +433,30 @@ namespace CreamXStudio.Classes
                                             currentchild.Attributes.Append(document.CreateAttribute("type")).InnerText = prop.PropertyType.FullName;
                                             currentchild.Attributes.Append(document.CreateAttribute("value")).InnerText = (prop.GetValue(component, null).ToString());
 
+                                        }
+                                        else if(prop.PropertyType == typeof(List<CreamX.Components.MountPoint>))
+                                        {
+                                            foreach(CreamX.Components.MountPoint mp in (List<CreamX.Components.MountPoint>)prop.GetValue(component, null))
+                                            {
+                                                XmlNode mount_point_entry = currentchild.AppendChild(document.CreateElement("MountPoint"));
+                                                foreach(PropertyInfo inProp in mp.GetType().GetProperties())
+                                                {
+                                                    if(inProp.PropertyType == typeof(Microsoft.Xna.Framework.Vector2))
+                                                    {
+                                                        XmlNode internalNode = mount_point_entry.AppendChild(document.CreateElement(inProp.Name));
+                                                        Microsoft.Xna.Framework.Vector2 offset =
+                                                            (Microsoft.Xna.Framework.Vector2)inProp.GetValue(mp, null);
+
+                                                        internalNode.AppendChild(document.CreateElement("X")).InnerText = offset.X.ToString();
+                                                        internalNode.AppendChild(document.CreateElement("Y")).InnerText = offset.Y.ToString();
+                                                    }
+                                                    else if(inProp.PropertyType != typeof(CreamXEngine.Core.CreamXObject))
+                                                    {
+                                                        mount_point_entry.AppendChild(document.CreateElement(inProp.Name)).InnerText =
+                                                            inProp.GetValue(mp, null).ToString();
+                                                    }
+                                                }
+                                            }
                                         }
                                         else
                                         {
