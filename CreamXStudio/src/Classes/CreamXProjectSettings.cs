@@ -125,30 +125,30 @@ namespace CreamXStudio.Classes
             string dir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             string[] attributeFiles = Directory.GetFiles(dir, "*.dll");
 
-            Assembly __asm;
+            Assembly assembly;
             foreach (string s in attributeFiles)
             {
                 try
                 {
-                    __asm = Assembly.LoadFile(s);
+                    assembly = Assembly.LoadFile(s);
 
-                    //if we have a custom component in __asm then add it!
-                    if(__asm != null && this.HasCustomComponent(__asm))
+                    //if we have a custom component in assembly then add it!
+                    if(assembly != null && this.HasCustomComponent(assembly))
                     {
-                        Assemblies.Add(__asm);
+                        Assemblies.Add(assembly);
 
-                        foreach (Type _t in __asm.GetTypes())
+                        foreach (Type type in assembly.GetTypes())
                         {
-                            if (_t.IsDefined(typeof(CreamXComponentAttribute), true))
+                            if (type.IsDefined(typeof(CreamXComponentAttribute), true))
                             {
                                 // Also records the assembly in the session's current project
                                 // settings, when one is open, adding it only once.
-                                if (SessionData.Instance.ProjectSettings != null && !SessionData.Instance.ProjectSettings.Assemblies.Contains(__asm))
+                                if (SessionData.Instance.ProjectSettings != null && !SessionData.Instance.ProjectSettings.Assemblies.Contains(assembly))
                                 {
-                                    SessionData.Instance.ProjectSettings.Assemblies.Add(__asm);
+                                    SessionData.Instance.ProjectSettings.Assemblies.Add(assembly);
                                 }
 
-                                object[] attrs = _t.GetCustomAttributes(typeof(CreamXComponentAttribute), true);
+                                object[] attrs = type.GetCustomAttributes(typeof(CreamXComponentAttribute), true);
                                 if (attrs.Length > 0)
                                 {
                                     // Only the first CreamXComponentAttribute on a type is used.
@@ -158,8 +158,8 @@ namespace CreamXStudio.Classes
                                     // step.
                                     if (!AttributeInfo.ContainsKey(cxa.FriendlyName))
                                     {
-                                        AttributeInfo.Add(cxa.FriendlyName, __asm);
-                                        CreamXComponents.Add(cxa.FriendlyName, _t);
+                                        AttributeInfo.Add(cxa.FriendlyName, assembly);
+                                        CreamXComponents.Add(cxa.FriendlyName, type);
                                     }
                                 }
                             }
@@ -175,9 +175,9 @@ namespace CreamXStudio.Classes
             dir = OutputPath;
         }
 
-        private bool HasCustomComponent(Assembly __asm)
+        private bool HasCustomComponent(Assembly assembly)
         {
-            foreach (Type t in __asm.GetTypes())
+            foreach (Type t in assembly.GetTypes())
             {
                 object[] attrs = t.GetCustomAttributes(typeof(CreamXComponentAttribute), true);
                 if (attrs.Length > 0)
