@@ -64,8 +64,7 @@ namespace CreamXStudio.Classes
         {
             // Plain string concatenation, so RootDIR must end with a separator or p must start
             // with one; GetFullPath then resolves any ".." parts.
-            string fullpath = Path.GetFullPath(ProjectSettings.RootDIR + p);
-            return fullpath;
+            return Path.GetFullPath(ProjectSettings.RootDIR + p);
         }
 
         internal string GetNewMaterialName(string filename)
@@ -98,11 +97,10 @@ namespace CreamXStudio.Classes
             // and animations before the objects that refer to them by name.
             CreamXSceneData data = CurrentScene.SceneData;
             XmlNode root = document.CreateElement("CreamXSceneData");
-            XmlNode data_root = document.AppendChild(root);
+            document.AppendChild(root);
 
             //group
-            XmlNode child = document.CreateElement("ContentRoot");
-            XmlNode current_parent = data_root.AppendChild(child);
+            XmlNode current_parent = root.AppendChild(document.CreateElement("ContentRoot"));
 
             current_parent.Attributes.Append(document.CreateAttribute("value"));
             current_parent.Attributes["value"].InnerText = data.ContentRoot;
@@ -114,20 +112,16 @@ namespace CreamXStudio.Classes
             //child
             current_parent = camera.AppendChild(document.CreateElement("Position"));
             {
-                XmlNode position_x = current_parent.AppendChild(document.CreateElement("X"));
                 // Float ToString follows the current culture, so on a culture using a decimal
                 // comma 1.5 is written as "1,5".
-                position_x.InnerText = data.Camera.Position.X.ToString();
-                XmlNode position_y = current_parent.AppendChild(document.CreateElement("Y"));
-                position_y.InnerText = data.Camera.Position.Y.ToString();
+                current_parent.AppendChild(document.CreateElement("X")).InnerText = data.Camera.Position.X.ToString();
+                current_parent.AppendChild(document.CreateElement("Y")).InnerText = data.Camera.Position.Y.ToString();
             }
 
             current_parent = camera.AppendChild(document.CreateElement("Size"));
             {
-                XmlNode position_x = current_parent.AppendChild(document.CreateElement("X"));
-                position_x.InnerText = data.Camera.Size.X.ToString();
-                XmlNode position_y = current_parent.AppendChild(document.CreateElement("Y"));
-                position_y.InnerText = data.Camera.Size.Y.ToString();
+                current_parent.AppendChild(document.CreateElement("X")).InnerText = data.Camera.Size.X.ToString();
+                current_parent.AppendChild(document.CreateElement("Y")).InnerText = data.Camera.Size.Y.ToString();
             }
 
             //child
@@ -219,18 +213,14 @@ namespace CreamXStudio.Classes
 
                         current_parent = new_object.AppendChild(document.CreateElement("Position"));
                         {
-                            XmlNode position_x = current_parent.AppendChild(document.CreateElement("X"));
-                            position_x.InnerText = templateobject.Position.X.ToString();
-                            XmlNode position_y = current_parent.AppendChild(document.CreateElement("Y"));
-                            position_y.InnerText = templateobject.Position.Y.ToString();
+                            current_parent.AppendChild(document.CreateElement("X")).InnerText = templateobject.Position.X.ToString();
+                            current_parent.AppendChild(document.CreateElement("Y")).InnerText = templateobject.Position.Y.ToString();
                         }
 
                         current_parent = new_object.AppendChild(document.CreateElement("Origin"));
                         {
-                            XmlNode position_x = current_parent.AppendChild(document.CreateElement("X"));
-                            position_x.InnerText = templateobject.Origin.X.ToString();
-                            XmlNode position_y = current_parent.AppendChild(document.CreateElement("Y"));
-                            position_y.InnerText = templateobject.Origin.Y.ToString();
+                            current_parent.AppendChild(document.CreateElement("X")).InnerText = templateobject.Origin.X.ToString();
+                            current_parent.AppendChild(document.CreateElement("Y")).InnerText = templateobject.Origin.Y.ToString();
                         }
 
                         new_object.AppendChild(document.CreateElement("FlipX")).InnerText = templateobject.FlipX.ToString();
@@ -308,13 +298,10 @@ namespace CreamXStudio.Classes
                                         }
                                         else if(prop.PropertyType == typeof(List<CreamX.Components.MountPoint>))
                                         {
-                                            List<CreamX.Components.MountPoint> mps = (List<CreamX.Components.MountPoint>)
-                                                (prop.GetValue(component, null));
-
                                             // The list read from the property is enumerated as is,
                                             // so a null list throws and aborts the save before
                                             // anything is written.
-                                            foreach(CreamX.Components.MountPoint mp in mps)
+                                            foreach(CreamX.Components.MountPoint mp in (List<CreamX.Components.MountPoint>)prop.GetValue(component, null))
                                             {
                                                 XmlNode mount_point_entry = currentchild.AppendChild(document.CreateElement("MountPoint"));
                                                 foreach(PropertyInfo inProp in mp.GetType().GetProperties())
@@ -358,57 +345,53 @@ namespace CreamXStudio.Classes
                         obj_root.AppendChild(new_object);
                     }
 
-                    foreach (CreamXObject @object in data.Objects)
+                    foreach (CreamXObject placedobject in data.Objects)
                     {
 
                         XmlNode new_object = null;
-                        if (@object is CreamXEngine.Engine.Core.CreamXAnimatedObject)
+                        if (placedobject is CreamXEngine.Engine.Core.CreamXAnimatedObject)
                         {
                             new_object = document.CreateElement("AnimatedObject");
                         }
                         else
                             new_object = document.CreateElement("Object");
 
-                        new_object.AppendChild(document.CreateElement("Name")).InnerText = @object.Name;
-                        new_object.AppendChild(document.CreateElement("Scale")).InnerText = @object.Scale.ToString();
+                        new_object.AppendChild(document.CreateElement("Name")).InnerText = placedobject.Name;
+                        new_object.AppendChild(document.CreateElement("Scale")).InnerText = placedobject.Scale.ToString();
 
                         current_parent = new_object.AppendChild(document.CreateElement("Position"));
                         {
-                            XmlNode position_x = current_parent.AppendChild(document.CreateElement("X"));
-                            position_x.InnerText = @object.Position.X.ToString();
-                            XmlNode position_y = current_parent.AppendChild(document.CreateElement("Y"));
-                            position_y.InnerText = @object.Position.Y.ToString();
+                            current_parent.AppendChild(document.CreateElement("X")).InnerText = placedobject.Position.X.ToString();
+                            current_parent.AppendChild(document.CreateElement("Y")).InnerText = placedobject.Position.Y.ToString();
                         }
                         current_parent = new_object.AppendChild(document.CreateElement("Origin"));
                         {
-                            XmlNode position_x = current_parent.AppendChild(document.CreateElement("X"));
-                            position_x.InnerText = @object.Origin.X.ToString();
-                            XmlNode position_y = current_parent.AppendChild(document.CreateElement("Y"));
-                            position_y.InnerText = @object.Origin.Y.ToString();
+                            current_parent.AppendChild(document.CreateElement("X")).InnerText = placedobject.Origin.X.ToString();
+                            current_parent.AppendChild(document.CreateElement("Y")).InnerText = placedobject.Origin.Y.ToString();
                         }
 
-                        new_object.AppendChild(document.CreateElement("FlipX")).InnerText = @object.FlipX.ToString();
-                        new_object.AppendChild(document.CreateElement("FlipY")).InnerText = @object.FlipY.ToString();
+                        new_object.AppendChild(document.CreateElement("FlipX")).InnerText = placedobject.FlipX.ToString();
+                        new_object.AppendChild(document.CreateElement("FlipY")).InnerText = placedobject.FlipY.ToString();
                         // Placed objects are always stored as non-templates, whatever their own
                         // Template flag holds.
                         new_object.AppendChild(document.CreateElement("Template")).InnerText = false.ToString();
-                        new_object.AppendChild(document.CreateElement("Layer")).InnerText = @object.Layer.ToString();
-                        new_object.AppendChild(document.CreateElement("Rotation")).InnerText = @object.Rotation.ToString();
-                        new_object.AppendChild(document.CreateElement("Visible")).InnerText = @object.Visible.ToString();
-                        new_object.AppendChild(document.CreateElement("Color")).InnerText = @object.Color.ToString();
+                        new_object.AppendChild(document.CreateElement("Layer")).InnerText = placedobject.Layer.ToString();
+                        new_object.AppendChild(document.CreateElement("Rotation")).InnerText = placedobject.Rotation.ToString();
+                        new_object.AppendChild(document.CreateElement("Visible")).InnerText = placedobject.Visible.ToString();
+                        new_object.AppendChild(document.CreateElement("Color")).InnerText = placedobject.Color.ToString();
 
 
-                        if (@object is CreamXEngine.Engine.Core.CreamXAnimatedObject)
+                        if (placedobject is CreamXEngine.Engine.Core.CreamXAnimatedObject)
                         {
-                            new_object.AppendChild(document.CreateElement("AnimationInfo")).Attributes.Append(document.CreateAttribute("Ref")).InnerText = ((CreamXEngine.Engine.Core.CreamXAnimatedObject)@object).Animation.Name;
+                            new_object.AppendChild(document.CreateElement("AnimationInfo")).Attributes.Append(document.CreateAttribute("Ref")).InnerText = ((CreamXEngine.Engine.Core.CreamXAnimatedObject)placedobject).Animation.Name;
                         }
 
                         current_parent = new_object.AppendChild(document.CreateElement("Material")); //make another group tag
-                        if (@object.Material != null)
-                            current_parent.Attributes.Append(document.CreateAttribute("Ref")).InnerText = @object.Material.Name;
+                        if (placedobject.Material != null)
+                            current_parent.Attributes.Append(document.CreateAttribute("Ref")).InnerText = placedobject.Material.Name;
 
                         XmlNode component_root = new_object.AppendChild(document.CreateElement("Components")); //make another group tag 
-                        foreach (CreamXComponent component in @object.Components) //foreach component in object
+                        foreach (CreamXComponent component in placedobject.Components) //foreach component in object
                         {
                             Type t = component.GetType();
 
