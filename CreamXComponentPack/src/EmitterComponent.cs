@@ -11,7 +11,7 @@ namespace CreamXComponentPack
     public class EmitterComponent : CreamXComponent
     {
         int _currentCount;
-        string _object;
+        string _objectToEmit;
         float _rate;
         float _count;
         public float _timer;
@@ -29,11 +29,11 @@ namespace CreamXComponentPack
         {
             get
             {
-                return _object;
+                return _objectToEmit;
             }
             set
             {
-                _object = value;
+                _objectToEmit = value;
             }
         }
 

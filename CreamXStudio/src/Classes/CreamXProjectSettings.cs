@@ -20,7 +20,7 @@ namespace CreamXStudio.Classes
         private string _projectName;
         private string _contentRoot;
         private string _outputPath;
-        private string _sceneData;
+        private string _sceneDataPath;
         private string _vsProjFile;
 
         [XmlIgnore]
@@ -60,8 +60,8 @@ namespace CreamXStudio.Classes
 
         public string SceneDataPath
         {
-            get { return _sceneData; }
-            set { _sceneData = value; }
+            get { return _sceneDataPath; }
+            set { _sceneDataPath = value; }
         }
 
         public string VisualStudioProjectFile
